@@ -462,6 +462,19 @@ namespace PictureMedley {
       get { return _tileVisualEffect; }
       set {
         _tileVisualEffect = value;
+        switch (value) {
+          case VisualEffect.SimpleOverlap:
+          case VisualEffect.CircleOverlapShadow:
+          case VisualEffect.CircleBlended:
+          case VisualEffect.Puzzle:
+          case VisualEffect.CustomMask:
+          case VisualEffect.CustomMaskNoShadow:
+            TileOverlapWidthMultiplier = 1.3f;
+            break;
+          default:
+            TileOverlapWidthMultiplier = 1.0f;
+            break;
+        }
       }
     }
 

@@ -1,0 +1,116 @@
+using System;
+using System.Drawing;
+using System.Threading;
+using System.Windows.Forms;
+
+namespace PictureMedley {
+  /// <summary>
+  /// A strip at the bottom of the main window that runs one IProgressPanelClient on a worker
+  /// thread and shows its progress and status.
+  /// </summary>
+  class ProgressPanel : Panel {
+    ProgressBar _progressBar = new ProgressBar();
+    Label _statusLabel = new Label();
+    Button _cancelButton = new Button();
+    Thread _thread;
+    bool _running;
+    bool _cancelled;
+
+    /// <summary>
+    /// Raised on the window's thread when Running turns false.
+    /// </summary>
+    public event EventHandler Finished;
+
+    public ProgressPanel () {
+      Height = 56;
+      _progressBar.SetBounds(8, 6, 400, 20);
+      _progressBar.Anchor = AnchorStyles.Left | AnchorStyles.Right | AnchorStyles.Top;
+      _cancelButton.Text = "Cancel";
+      _cancelButton.Anchor = AnchorStyles.Right | AnchorStyles.Top;
+      _cancelButton.Enabled = false;
+      _cancelButton.Click += delegate { Cancel(); };
+      _statusLabel.SetBounds(8, 30, 500, 20);
+      _statusLabel.Anchor = AnchorStyles.Left | AnchorStyles.Right | AnchorStyles.Top;
+      Controls.AddRange(new Control[] { _progressBar, _statusLabel, _cancelButton });
+      Width = 600;
+      _cancelButton.SetBounds(Width - 88, 4, 80, 24);
+      _progressBar.Width = Width - 104;
+      _statusLabel.Width = Width - 16;
+    }
+
+    public void Start (IProgressPanelClient client) {
+      client.ProgressPanel = this;
+      _cancelled = false;
+      Running = true;
+      _thread = new Thread(client.Start);
+      _thread.IsBackground = true;
+      _thread.Start();
+    }
+
+    /// <summary>
+    /// Aborts the worker thread; the client catches the ThreadAbortException and ends.
+    /// </summary>
+    public void Cancel () {
+      if (_running && _thread != null) {
+        _cancelled = true;
+        _thread.Abort();
+      }
+    }
+
+    public bool Running {
+      get { return _running; }
+      set {
+        _running = value;
+        OnWindowThread(delegate {
+          _cancelButton.Enabled = value;
+          if (!value) {
+            if (_cancelled) {
+              _statusLabel.Text = "Cancelled";
+            }
+            if (Finished != null) {
+              Finished(this, EventArgs.Empty);
+            }
+          }
+        });
+      }
+    }
+
+    public string Status {
+      get { return _statusLabel.Text; }
+    }
+
+
+    public void SetRange (int minimum, int value, int maximum) {
+      OnWindowThread(delegate {
+        _progressBar.Minimum = minimum;
+        _progressBar.Maximum = maximum;
+        _progressBar.Value = Math.Max(minimum, Math.Min(value, maximum));
+      });
+    }
+
+    public void SetStatus (string status) {
+      OnWindowThread(delegate { _statusLabel.Text = status; });
+    }
+
+    public void IncrementStatus () {
+      OnWindowThread(delegate {
+        if (_progressBar.Value < _progressBar.Maximum) {
+          _progressBar.Value++;
+        }
+      });
+    }
+
+    /// <summary>
+    /// Runs the action on the window's thread, queued in order behind the earlier ones, or at
+    /// once when the panel has no window yet.
+    /// </summary>
+    void OnWindowThread (MethodInvoker action) {
+      if (IsHandleCreated) {
+        BeginInvoke(action);
+      }
+      else {
+        action();
+      }
+    }
+  }
+}
