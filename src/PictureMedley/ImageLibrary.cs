@@ -83,7 +83,7 @@ namespace PictureMedley
 				// folder's own name is kept as the first level under the target.
 				if (input.StartsWith(_sourceRoot))
 				{
-					String relativePath = Path.GetFullPath(input).Remove(0, Path.GetDirectoryName(_sourceRoot).Length).TrimStart(new[] { '\\' });
+					String relativePath = Path.GetFullPath(input).Remove(0, Path.GetDirectoryName(_sourceRoot).Length).TrimStart(new[] { Path.DirectorySeparatorChar });
 					path = Path.Combine(_targetRoot, Path.GetDirectoryName(relativePath));
 				}
 				else

@@ -42,10 +42,10 @@ namespace PictureMedley {
       _pictureStep.Number = "1";
       _pictureStep.Text = "Step 1: Choose the picture to make a medley of";
       _pictureStep.SetBounds(5, 5, 440, 90);
-      _pictureTextBox.SetBounds(60, 40, 270, 24);
+      _pictureTextBox.SetBounds(60, 40, 240, 24);
       _pictureTextBox.TextChanged += delegate { LoadPicture(_pictureTextBox.Text); };
       _pictureStep.Controls.Add(_pictureTextBox);
-      AddButton(_pictureStep, "Browse...", 338, 38, BrowsePicture);
+      AddButton(_pictureStep, "Browse...", 308, 38, BrowsePicture);
 
       _tilesStep.Number = "2";
       _tilesStep.Text = "Step 2: Add the folders and pictures to make tiles of";
