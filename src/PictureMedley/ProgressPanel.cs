@@ -15,6 +15,7 @@ namespace PictureMedley {
     Thread _thread;
     bool _running;
     bool _cancelled;
+    int _minimum, _value, _maximum, _shownValue;
 
     /// <summary>
     /// Raised on the window's thread when Running turns false.
@@ -79,12 +80,14 @@ namespace PictureMedley {
       get { return _statusLabel.Text; }
     }
 
-
     public void SetRange (int minimum, int value, int maximum) {
+      _minimum = minimum;
+      _maximum = maximum;
+      int shown = _value = _shownValue = Math.Max(minimum, Math.Min(value, maximum));
       OnWindowThread(delegate {
         _progressBar.Minimum = minimum;
         _progressBar.Maximum = maximum;
-        _progressBar.Value = Math.Max(minimum, Math.Min(value, maximum));
+        _progressBar.Value = shown;
       });
     }
 
@@ -92,12 +95,16 @@ namespace PictureMedley {
       OnWindowThread(delegate { _statusLabel.Text = status; });
     }
 
+    /// <summary>
+    /// Moves the bar on only when it has gained a hundredth of its range, so that thousands of
+    /// small steps don't flood the window's thread.
+    /// </summary>
     public void IncrementStatus () {
-      OnWindowThread(delegate {
-        if (_progressBar.Value < _progressBar.Maximum) {
-          _progressBar.Value++;
-        }
-      });
+      int value = Math.Min(++_value, _maximum);
+      if (value > _shownValue && (value == _maximum || (value - _shownValue) * 100 >= _maximum - _minimum)) {
+        _shownValue = value;
+        OnWindowThread(delegate { _progressBar.Value = value; });
+      }
     }
 
     /// <summary>

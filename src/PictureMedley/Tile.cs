@@ -38,15 +38,12 @@ namespace PictureMedley {
     /// Takes the tile's pixels from image at (x, y), alpha included.
     /// </summary>
     public void LoadColorData (Bitmap image, int x, int y) {
-      BitmapData data = image.LockBits(new Rectangle(x, y, _size.Width, _size.Height), ImageLockMode.ReadOnly,
-                                       PixelFormat.Format32bppArgb);
-      try {
-        for (int row = 0; row < _size.Height; row++) {
-          Marshal.Copy(IntPtr.Add(data.Scan0, row * data.Stride), _pixels, row * _size.Width, _size.Width);
+      // GetPixel here rather than LockBits: libgdiplus copies the whole bitmap for every lock,
+      // and the target picture is locked once for each of its cells.
+      for (int row = 0; row < _size.Height; row++) {
+        for (int column = 0; column < _size.Width; column++) {
+          _pixels[row * _size.Width + column] = image.GetPixel(x + column, y + row).ToArgb();
         }
-      }
-      finally {
-        image.UnlockBits(data);
       }
     }
 
