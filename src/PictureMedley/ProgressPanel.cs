@@ -23,20 +23,17 @@ namespace PictureMedley {
     public event EventHandler Finished;
 
     public ProgressPanel () {
-      Height = 56;
-      _progressBar.SetBounds(8, 6, 400, 20);
+      Size = new Size(600, 56);
+      _progressBar.SetBounds(8, 6, 496, 20);
       _progressBar.Anchor = AnchorStyles.Left | AnchorStyles.Right | AnchorStyles.Top;
       _cancelButton.Text = "Cancel";
+      _cancelButton.SetBounds(512, 4, 80, 24);
       _cancelButton.Anchor = AnchorStyles.Right | AnchorStyles.Top;
       _cancelButton.Enabled = false;
       _cancelButton.Click += delegate { Cancel(); };
-      _statusLabel.SetBounds(8, 30, 500, 20);
+      _statusLabel.SetBounds(8, 30, 584, 20);
       _statusLabel.Anchor = AnchorStyles.Left | AnchorStyles.Right | AnchorStyles.Top;
       Controls.AddRange(new Control[] { _progressBar, _statusLabel, _cancelButton });
-      Width = 600;
-      _cancelButton.SetBounds(Width - 88, 4, 80, 24);
-      _progressBar.Width = Width - 104;
-      _statusLabel.Width = Width - 16;
     }
 
     public void Start (IProgressPanelClient client) {
