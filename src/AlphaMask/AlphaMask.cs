@@ -114,7 +114,7 @@ namespace AlphaMask
 		/// </summary>
 		/// <param name="width">The width of the mask.</param>
 		/// <param name="height">The height of the mask.</param>
-		/// <param name="softness">The softness of the mask (0-50f);</param>
+		/// <param name="softness">The softness of the mask, as a fraction (0-1f).</param>
 		/// <returns>A soft, rectangular mask.</returns>
 		public static Bitmap SoftRectangularMask(int width, int height, float softness)
 		{
@@ -161,7 +161,7 @@ namespace AlphaMask
 		/// </summary>
 		/// <param name="width">The width of the mask.</param>
 		/// <param name="height">The height of the mask.</param>
-		/// <param name="softness">The softness of the mask (0-50f);</param>
+		/// <param name="softness">The softness of the mask, as a fraction (0-1f).</param>
 		/// <returns>A soft ellipse mask.</returns>
 		public static Bitmap SoftEllipseMask(int width, int height, float softness)
 		{

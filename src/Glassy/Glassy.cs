@@ -406,8 +406,8 @@ namespace Glassy
 						graphics.DrawImage(image, new Point[]
 						{
 							new Point(j, i),
-							new Point(j, i),
-							new Point(j, i)
+							new Point(checked(j + 1), i),
+							new Point(j, checked(i + 1))
 						}, new Rectangle(j, i, 1, 1), GraphicsUnit.Pixel, imageAttributes);
 					}
 				}
@@ -461,8 +461,10 @@ namespace Glassy
 			// becomes 7.
 			int num4 = Math.Max(1, checked((int)(0.1f * (float)Math.Min(r.Width, r.Height))));
 			int num5 = Math.Max(1, num4 / 4);
-			// Clipping to r lets the ellipses centred on its edges show only their inner halves.
-			g.Clip = new Region(r);
+			// Clipping to r lets the ellipses centred on its edges show only their inner halves. The
+			// caller's clip is put back at the end.
+			Region clip = g.Clip;
+			g.SetClip(r);
 			Glassy.RenderHorizontalHalfEllipse(g, array2[3], array2[0], horizontal, vertical, checked(new Rectangle(r.Left, r.Top - 2 * num4, r.Width, 4 * num4)));
 			Glassy.RenderHorizontalHalfEllipse(g, array[4], array[0], 1f - horizontal, 0f, new Rectangle(r.Left, checked(r.Top - num5), r.Width, num5));
 			Glassy.RenderHorizontalHalfEllipse(g, array[3], array[0], 1f - horizontal, vertical, checked(new Rectangle(r.Left, r.Bottom - num4, r.Width, 2 * num4)));
@@ -489,6 +491,8 @@ namespace Glassy
 				{
 					gp.Dispose();
 				}
+				g.Clip = clip;
+				clip.Dispose();
 			}
 		}
 		private static void RenderGlarePath(Graphics g, float h, Color innerColor, Color outerColor, Rectangle r, PointF center)
@@ -757,13 +761,18 @@ namespace Glassy
 				Pen pen2 = new Pen(Color.FromArgb(num3, Color.Silver));
 				Pen pen3 = new Pen(Color.FromArgb(num3, Color.Gray));
 				Pen pen4 = new Pen(Color.FromArgb(num3, Color.Black));
-				// num4 and num5 are the far edges for this frame, moving in one pixel per step.
-				int num4 = checked(r.Width - num2);
-				int num5 = checked(r.Height - num2);
+				// num4 and num5 are the far edges for this frame, moving in one pixel per step. The
+				// outer frame lies on the last column and row inside r.
+				int num4 = checked(r.Width - 1 - num2);
+				int num5 = checked(r.Height - 1 - num2);
 				g.DrawLine(pen3, checked(r.Left + num4), checked(r.Top + num5 - 1), checked(r.Left + num4), checked(r.Top + num2 + 1));
 				g.DrawLine(pen4, checked(r.Left + num4), checked(r.Top + num5), checked(r.Left + num2), checked(r.Top + num5));
 				g.DrawLine(pen, checked(r.Left + num2), checked(r.Top + num2), checked(r.Left + num4), checked(r.Top + num2));
 				g.DrawLine(pen2, checked(r.Left + num2), checked(r.Top + num2 + 1), checked(r.Left + num2), checked(r.Top + num5 - 1));
+				pen.Dispose();
+				pen2.Dispose();
+				pen3.Dispose();
+				pen4.Dispose();
 			}
 		}
 	}

@@ -174,7 +174,9 @@ namespace PictureMedley
                 g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
 
                 g.DrawImage(source, 0, 0, width, height);
-                target.Save(output);
+                // Saved in the source's own format, as the output keeps its extension; formats with
+                // no encoder, such as metafiles, come out as PNG.
+                target.Save(output, source.RawFormat);
 
                 // Runs only after a successful save, so the output file exists when its timestamps
                 // are copied.
@@ -242,8 +244,9 @@ namespace PictureMedley
         {
             string extension = Path.GetExtension(filename).ToLower();
 
-            // A substring test on the joined list, so fragments such as ".jp" or ".pn" also match.
-            return ((extension.Length > 0) && (".jpg.jpeg.png.bmp.wmf.emf.gif".Contains(extension)));
+            // Both ends of the extension must meet a dot in the joined list, so fragments such as
+            // ".jp" or ".pn" don't match.
+            return ((extension.Length > 0) && (".jpg.jpeg.png.bmp.wmf.emf.gif.".Contains(extension + ".")));
         }
 	}
 }

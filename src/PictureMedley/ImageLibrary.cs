@@ -73,7 +73,10 @@ namespace PictureMedley
 
 		private void CreateLibraryEntry(String input)
 		{
-			String template = Path.GetFileNameWithoutExtension(Path.GetFileName(input)) + " (small{0})" + Path.GetExtension(input);
+			// Braces in the file and folder names are doubled, so String.Format below keeps them as
+			// they are and fills in only the number.
+			String name = Path.GetFileName(input).Replace("{", "{{").Replace("}", "}}");
+			String template = Path.GetFileNameWithoutExtension(name) + " (small{0})" + Path.GetExtension(name);
 			String path = _targetRoot;
 
 			// building up an output path from the hierarchical structure of the source file
@@ -98,7 +101,7 @@ namespace PictureMedley
 			}
 
 			// Here we merge path with template
-			template = Path.Combine(path, template);
+			template = Path.Combine(path.Replace("{", "{{").Replace("}", "}}"), template);
 
 			// Now we look for a free name, numbering the copy if the name is already taken
 			int index = 1;

@@ -75,7 +75,7 @@ namespace PictureMedley {
 
     public void InitializeMedleyOutput ()
     {     
-      _tileUsed = new int[MaxTileID];
+      _tileUsed = new int[MaxTileID + 1];
       _tileMedley = new Tile[TilesNeeded()][];
       _diffMedley = new double[TilesNeeded()][];
       _tilePreference = new int[TilesNeeded()];
@@ -332,7 +332,7 @@ namespace PictureMedley {
         for (; n < used.Length; n++) {
           if (nonEmptyLocations.Contains(n)) {
             _positions[nonEmptyCount] = originalPoints[n];
-            _positionsOrder[nonEmptyCount] = originalIndeces[n];
+            _positionsOrder[nonEmptyCount] = nonEmptyCount;
             _sourceMedley[nonEmptyCount] = _targetMedley[nonEmptyCount] = originalTiles[n];
             ++nonEmptyCount;
           }
@@ -399,7 +399,7 @@ namespace PictureMedley {
     /// </summary>
     public int CalculateTileUsage (Tile theTile)
     {
-      _tileUsed = new int[MaxTileID];
+      _tileUsed = new int[MaxTileID + 1];
       int maxTileUsage = 0;
       for (int pos = 0; pos < TilesNeeded(); pos++) {
         if (_tileMedley[pos] != null) {
@@ -416,7 +416,7 @@ namespace PictureMedley {
 
     /// <summary>
     /// Adjusts the usage count in place. TileID must be below the length of _tileUsed, which is
-    /// MaxTileID. Callers must pair each release (false) with an earlier claim (true).
+    /// MaxTileID + 1. Callers must pair each release (false) with an earlier claim (true).
     /// </summary>
     public void MarkTileUsage (Tile tile, bool usage)
     {
@@ -435,8 +435,9 @@ namespace PictureMedley {
       }
 
       // A tile counts as used once it reaches MaxTileUsageAllowed, or once total usage across all
-      // tiles has reached the number of positions. The whole count array is summed on every call.
-      return _tileUsed[tile.TileID] >= MaxTileUsageAllowed || totalUsed >= TilesNeeded();
+      // tiles has passed the number of positions. A full medley holds exactly one claim for each
+      // position, so its tiles can still be swapped. The whole count array is summed on every call.
+      return _tileUsed[tile.TileID] >= MaxTileUsageAllowed || totalUsed > TilesNeeded();
     }
 
     public int GetBestUnusedTile (int pos)
@@ -683,7 +684,10 @@ namespace PictureMedley {
               }
               break;
             case VisualEffect.CircleBlended:
-              mask = AlphaMask.AlphaMask.SoftEllipseMask(tileImage.Width, tileImage.Height, 0.3f);
+              if (!tileImageToMask.TryGetValue(key, out mask)) {
+                mask = AlphaMask.AlphaMask.SoftEllipseMask(tileImage.Width, tileImage.Height, 0.3f);
+                tileImageToMask.Add(key, mask);
+              }
               break;
             case VisualEffect.CustomMask:
               if (!tileImageToMask.TryGetValue(key, out mask)) {
@@ -865,6 +869,9 @@ namespace PictureMedley {
       Graphics graphics = null;
       ImageAttributes attr = null;
       GraphicsPath path = null;
+      // One pen of each kind serves every grid cell.
+      Pen gridPen = new Pen(Color.FromArgb(30, Color.Maroon));
+      Pen outlinePen = new Pen(Color.FromArgb(64, Color.Maroon));
 
       try {
         previewImage = new Bitmap(tileWidth, tileHeight, PixelFormat.Format32bppArgb);
@@ -894,12 +901,12 @@ namespace PictureMedley {
             Rectangle r = layout.LayoutRectangles[posX, posY];
             switch (TileVisualEffect) {
               case VisualEffect.None:
-                previewGraphics.DrawRectangle(new Pen(Color.FromArgb(30, Color.Maroon)), r);
+                previewGraphics.DrawRectangle(gridPen, r);
                 break;
               case VisualEffect.Float:
                 Rectangle rr = r;
                 rr.Inflate(-1, -1);
-                previewGraphics.DrawRectangle(new Pen(Color.FromArgb(30, Color.Maroon)), rr);
+                previewGraphics.DrawRectangle(gridPen, rr);
                 break;
               case VisualEffect.Raised:
                 Glassy.Glassy.ApplyRaisedEffect(previewGraphics, xrel, yrel, r);
@@ -908,30 +915,30 @@ namespace PictureMedley {
                 Glassy.Glassy.ApplyGlassyEffect(previewGraphics, xrel, yrel, r);
                 break;
               case VisualEffect.CircleOverlapShadow:
-                previewGraphics.DrawEllipse(new Pen(Color.FromArgb(64, Color.Maroon)), r);
+                previewGraphics.DrawEllipse(outlinePen, r);
                 break;
               case VisualEffect.CircleBlended:
-                previewGraphics.DrawEllipse(new Pen(Color.FromArgb(64, Color.Maroon)), r);
+                previewGraphics.DrawEllipse(outlinePen, r);
                 break;
               case VisualEffect.Marbles:
-                previewGraphics.DrawEllipse(new Pen(Color.FromArgb(64, Color.Maroon)), r);
+                previewGraphics.DrawEllipse(outlinePen, r);
                 break;
               case VisualEffect.Lenses:
-                previewGraphics.DrawEllipse(new Pen(Color.FromArgb(64, Color.Maroon)), r);
+                previewGraphics.DrawEllipse(outlinePen, r);
                 break;
               case VisualEffect.SimpleOverlap:
-                previewGraphics.DrawRectangle(new Pen(Color.FromArgb(30, Color.Maroon)), r);
+                previewGraphics.DrawRectangle(gridPen, r);
                 break;
               case VisualEffect.Puzzle:
                 SizeF overlap = layout.Overlap;
                 AlphaMask.AlphaMask.GetPuzzle(ref path, r, xrel, yrel, overlap);
-                previewGraphics.DrawPath(new Pen(Color.FromArgb(64, Color.Maroon)), path);
+                previewGraphics.DrawPath(outlinePen, path);
                 break;
               case VisualEffect.CustomMask:
-                previewGraphics.DrawRectangle(new Pen(Color.FromArgb(30, Color.Maroon)), r);
+                previewGraphics.DrawRectangle(gridPen, r);
                 break;
               case VisualEffect.CustomMaskNoShadow:
-                previewGraphics.DrawRectangle(new Pen(Color.FromArgb(30, Color.Maroon)), r);
+                previewGraphics.DrawRectangle(gridPen, r);
                 break;
             }
           }
@@ -949,6 +956,9 @@ namespace PictureMedley {
         if (attr != null) attr.Dispose();
         if (previewGraphics != null) previewGraphics.Dispose();
         if (previewImage != null) previewImage.Dispose();
+        if (path != null) path.Dispose();
+        gridPen.Dispose();
+        outlinePen.Dispose();
       }
     }
 

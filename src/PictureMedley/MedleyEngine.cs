@@ -163,7 +163,7 @@ namespace PictureMedley {
         throw new InvalidOperationException("No tile pictures could be read");
       }
       _medley.Tiles = tiles.ToArray();
-      _medley.MaxTileID = tiles.Count;
+      _medley.MaxTileID = tiles.Count - 1;
     }
 
     /// <summary>

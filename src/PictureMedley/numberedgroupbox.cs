@@ -71,6 +71,8 @@ namespace PictureMedley {
 				this.RenderImage (e);
 			// The title band is painted after the number or image so it lies on top of them.
 			RectangleF textRect = new RectangleF (new PointF (0,0), e.Graphics.MeasureString (Text, titleFont));
+			if (titleBrush != null)
+				titleBrush.Dispose();
 			titleBrush = new LinearGradientBrush (textRect, Color.FromArgb(150, 255, 255, 255), Color.FromArgb (0, 255,255,255), LinearGradientMode.Vertical);
 			e.Graphics.FillRectangle(titleBrush, new RectangleF (0, 0, this.Width, textRect.Height)); 
 			e.Graphics.DrawString(Text, this.titleFont, Brushes.Black, new PointF (1, 1));
@@ -91,17 +93,27 @@ namespace PictureMedley {
 
 		private void RenderNumber(PaintEventArgs e) {
 			GraphicsPath numberPath = new GraphicsPath();
-			numberPath.AddString(this.Number, new FontFamily ("Times New Roman"), 1, 72, this.numberPanelLocation, new StringFormat (StringFormatFlags.NoWrap));
+			FontFamily numberFamily = new FontFamily ("Times New Roman");
+			StringFormat numberFormat = new StringFormat (StringFormatFlags.NoWrap);
+			numberPath.AddString(this.Number, numberFamily, 1, 72, this.numberPanelLocation, numberFormat);
 			e.Graphics.SmoothingMode = SmoothingMode.AntiAlias;
 			e.Graphics.TranslateTransform (-5, -10);
 			LinearGradientBrush numberBrush = new LinearGradientBrush (new PointF (0, 0), new PointF (36, 72), SystemColors.ControlLightLight, SystemColors.Control);
 			e.Graphics.FillPath (numberBrush, numberPath);
+			numberBrush.Dispose ();
 			// The second pass reuses the same path under a 0.75 scale and a shift, with reversed
 			// gradient colors, over the first fill.
 			e.Graphics.ScaleTransform (0.75f, 0.75f);
 			e.Graphics.TranslateTransform (10, 20);
 			numberBrush = new LinearGradientBrush (new PointF (0, 72), new PointF (36, 0), SystemColors.ControlLight, SystemColors.ControlDark);
 			e.Graphics.FillPath (numberBrush, numberPath);
+			numberBrush.Dispose ();
+			numberFormat.Dispose ();
+			numberFamily.Dispose ();
+			numberPath.Dispose ();
+			// Clears the translate and scale so the title is drawn in untransformed coordinates, as
+			// after RenderImage.
+			e.Graphics.ResetTransform ();
 		}
 
 		public string Number {

@@ -1,4 +1,5 @@
 using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
 using Xunit;
 
@@ -27,6 +28,23 @@ namespace PictureMedley.Tests {
         Assert.True(File.Exists(Path.Combine(library, "photos", "trip", "deep (small 1).png")));
         Assert.True(File.Exists(Path.Combine(library, "loose (small 1).png")));
         Assert.Equal(6, Directory.GetFiles(library, "*", SearchOption.AllDirectories).Length);
+      }
+    }
+
+    [Fact]
+    public void NamesWithBracesAreKeptAndCopiesKeepTheirFormat () {
+      using (TestPictures pictures = new TestPictures()) {
+        pictures.Save(Path.Combine("{album}", "beach {1}.jpg"), 400, 300, g => g.Clear(Color.Red));
+        string loose = pictures.Save("loose}.png", 100, 50, g => g.Clear(Color.Lime));
+        string library = Path.Combine(pictures.Folder, "library");
+
+        ProgressPanelTests.Run(new ImageLibrary(new[] { Path.Combine(pictures.Folder, "{album}"), loose }, library));
+
+        using (Image beach = Image.FromFile(Path.Combine(library, "{album}", "beach {1} (small).jpg")))
+        using (Image small = Image.FromFile(Path.Combine(library, "loose} (small).png"))) {
+          Assert.Equal(ImageFormat.Jpeg, beach.RawFormat);
+          Assert.Equal(ImageFormat.Png, small.RawFormat);
+        }
       }
     }
   }

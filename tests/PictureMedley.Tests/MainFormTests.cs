@@ -42,5 +42,15 @@ namespace PictureMedley.Tests {
         Assert.Equal("1000 (100 dpi)", pixels.Text);
       }
     }
+
+    [Fact]
+    public void StepTitleBandRunsAlongTheTopBesideTheNumber () {
+      using (NumberedGroupBox step = new NumberedGroupBox())
+      using (Bitmap bitmap = new Bitmap(step.Width, step.Height)) {
+        step.DrawToBitmap(bitmap, new Rectangle(Point.Empty, step.Size));
+        float background = bitmap.GetPixel(step.Width - 10, step.Height - 10).GetBrightness();
+        Assert.True(bitmap.GetPixel(step.Width - 10, 1).GetBrightness() > background, "no title band at the top right");
+      }
+    }
   }
 }

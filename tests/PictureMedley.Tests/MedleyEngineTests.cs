@@ -1,6 +1,8 @@
 using System;
 using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 namespace PictureMedley.Tests {
@@ -100,6 +102,67 @@ namespace PictureMedley.Tests {
           }
           Assert.Equal(diffs[0], medley._sourceMedley[pos].Difference(medley._tileMedley[pos][0]));
         }
+      }
+    }
+
+    [Fact]
+    public void PlacedTilesMoveToTheirBestFitOnceMoreUsesAreAllowed () {
+      using (TestPictures pictures = new TestPictures()) {
+        string[] files = RedAndBlue(pictures);
+        MedleyEngine engine = new MedleyEngine(files[0], new[] { files[1] }, 10, Medley.VisualEffect.None, 1.0f, 100,
+                                               Path.Combine(pictures.Folder, "medley.jpg"));
+        ProgressPanelTests.Run(engine);
+        Medley medley = engine.Medley;
+        Assert.Contains(Enumerable.Range(0, medley.TilesNeeded()), pos => medley.GetFavoriteTile(pos) > 0);
+
+        medley.MaxTileUsageAllowed = medley.TilesNeeded();
+        medley.CalculateTileUsage(null);
+        medley.SelectOptimalTiles();
+
+        Assert.All(Enumerable.Range(0, medley.TilesNeeded()), pos => Assert.Equal(0, medley.GetFavoriteTile(pos)));
+      }
+    }
+
+    [Fact]
+    public void EmptyCellsAreDroppedAndTheDrawingOrderCountsOnlyTheOthers () {
+      using (TestPictures pictures = new TestPictures()) {
+        string target = pictures.Save("target.png", 80, 60, g => g.FillRectangle(Brushes.Red, 0, 0, 20, 60));
+        Medley medley = new Medley();
+        MedleyEngine.SetupMedley(medley, new Size(80, 60), 4, Medley.VisualEffect.None);
+        medley.PageBackColorComparison = "Transparent";
+
+        medley.InitializeTargetMedley(target, new Size(16, 16), 1.0f);
+
+        Assert.InRange(medley.TilesNeeded(), 1, 11);
+        Assert.Equal(Enumerable.Range(0, medley.TilesNeeded()), medley._positionsOrder.OrderBy(pos => pos));
+      }
+    }
+
+    [Fact]
+    public void RaisedFramesStayInsideTheTile () {
+      using (Bitmap bitmap = new Bitmap(120, 120, PixelFormat.Format32bppArgb))
+      using (Graphics g = Graphics.FromImage(bitmap)) {
+        g.Clear(Color.White);
+        ImageHelper.SetupGraphics(g);
+        Glassy.Glassy.ApplyRaisedEffect(g, 0.5f, 0.5f, new Rectangle(10, 10, 100, 100));
+        Assert.Equal(Color.White.ToArgb(), bitmap.GetPixel(110, 60).ToArgb());
+        Assert.Equal(Color.White.ToArgb(), bitmap.GetPixel(60, 110).ToArgb());
+        Assert.True(bitmap.GetPixel(60, 109).R < bitmap.GetPixel(60, 108).R, "the outer bottom frame is not the darkest");
+      }
+    }
+
+    [Fact]
+    public void GammaMaskChangesThePicture () {
+      using (Bitmap picture = new Bitmap(4, 4, PixelFormat.Format32bppArgb))
+      using (Bitmap mask = new Bitmap(4, 4, PixelFormat.Format32bppArgb)) {
+        using (Graphics g = Graphics.FromImage(picture)) {
+          g.Clear(Color.Gray);
+        }
+        using (Graphics g = Graphics.FromImage(mask)) {
+          g.Clear(Color.Black);
+        }
+        Glassy.Glassy.ApplyGammaMask(picture, mask);
+        Assert.True(picture.GetPixel(2, 2).R > Color.Gray.R + 20, "gamma 0.5 did not brighten the picture");
       }
     }
 
