@@ -234,7 +234,7 @@ namespace PictureMedley {
     /// target tile per non-empty grid cell. Afterwards TilesNeeded() counts only those non-empty
     /// cells, not the whole grid.
     /// </summary>
-    public void InitializeTargetMedley(string targetFile, System.Drawing.Size tileSize, float contrast) {
+    public void InitializeTargetMedley(string targetFile, Size tileSize, float contrast) {
       Image image = null;
       Graphics g = null;
       ImageAttributes attr = null;
@@ -248,7 +248,7 @@ namespace PictureMedley {
         // The layout rounds the tile size and subtracts the overlaps, so the bitmap takes the
         // layout's adjusted size rather than the requested one. That keeps every layout rectangle
         // inside the bitmap.
-        TileLayout layout = GetTileLayout(new System.Drawing.Size(tileWidth, tileHeight));
+        TileLayout layout = GetTileLayout(new Size(tileWidth, tileHeight));
         tileWidth = layout.OverallSize.Width;
         tileHeight = layout.OverallSize.Height;
         if (targetImage != null) {
@@ -324,12 +324,11 @@ namespace PictureMedley {
         _targetMedley = new Tile[nonEmptyLocations.Count];
         _sourceMedley = new Tile[nonEmptyLocations.Count];
 
-        int n = 0;
         int nonEmptyCount = 0;
 
         // Walks the slots in ascending order, so the dense arrays keep the shuffled slot order.
         // All four arrays share the same index for a given position.
-        for (; n < used.Length; n++) {
+        for (int n = 0; n < used.Length; n++) {
           if (nonEmptyLocations.Contains(n)) {
             _positions[nonEmptyCount] = originalPoints[n];
             _positionsOrder[nonEmptyCount] = nonEmptyCount;
@@ -420,8 +419,7 @@ namespace PictureMedley {
     /// </summary>
     public void MarkTileUsage (Tile tile, bool usage)
     {
-      ref int usedCount = ref _tileUsed[tile.TileID];
-      usedCount += usage ? 1 : -1;
+      _tileUsed[tile.TileID] += usage ? 1 : -1;
     }
 
     /// <summary>
@@ -549,17 +547,15 @@ namespace PictureMedley {
 
       Rectangle[,] tileRectangles = new Rectangle[_tileCountHorizontal, _tileCountVertical];
 
-      int x;
-      x = 0;
+      int top = 0;
       // for each row
       for (int y = 0; y < _tileCountVertical; ++y) {
         // for each column
-        for (int column = 0, x2 = 0; column < _tileCountHorizontal; ++column) {
-          // In this loop x holds the row's top edge and x2 the column's left edge.
-          tileRectangles[column, y] = new Rectangle(x2, x, tileWidth, tileHeight);
-          x2 = x2 + tileWidth - overlapWidth;
+        for (int column = 0, left = 0; column < _tileCountHorizontal; ++column) {
+          tileRectangles[column, y] = new Rectangle(left, top, tileWidth, tileHeight);
+          left = left + tileWidth - overlapWidth;
         }
-        x = x + tileHeight - overlapHeight;
+        top = top + tileHeight - overlapHeight;
       }
 
       tileLayout = new TileLayout();
@@ -628,11 +624,10 @@ namespace PictureMedley {
         ImageHelper.SetupGraphics(graphics);
         graphics.Clear(Color.FromName(PageBackColorOutput));
 
-        VisualEffect visualEffect = TileVisualEffect;
-        switch (visualEffect) {
+        switch (TileVisualEffect) {
           case VisualEffect.None:
             // SourceCopy makes tile pixels replace the background instead of blending with it.
-            graphics.CompositingMode = System.Drawing.Drawing2D.CompositingMode.SourceCopy;
+            graphics.CompositingMode = CompositingMode.SourceCopy;
             break;
           case VisualEffect.Frost:
             attributes = new ImageAttributes();
@@ -813,11 +808,11 @@ namespace PictureMedley {
         ImageHelper.SetupGraphics(imageGraphics);
         // Scales to fit while keeping the aspect ratio, and centres the result. For example, a
         // 400x400 medley in an 800x600 image scales by 1.5 and is shifted by (100,0).
-        float scale2 = Math.Min((float)image.Width / tileWidth, (float)image.Height / tileHeight);
+        float scale = Math.Min((float)image.Width / tileWidth, (float)image.Height / tileHeight);
         imageGraphics.Clear(Color.FromName(PageBackColorOutput));
-        imageGraphics.TranslateTransform((image.Width - scale2 * tileWidth) / 2, 
-                                         (image.Height - scale2 * tileHeight) / 2);
-        imageGraphics.ScaleTransform(scale2, scale2);
+        imageGraphics.TranslateTransform((image.Width - scale * tileWidth) / 2, 
+                                         (image.Height - scale * tileHeight) / 2);
+        imageGraphics.ScaleTransform(scale, scale);
         imageGraphics.DrawImage(mediumImage, 0, 0);
       }
       finally {
@@ -930,8 +925,7 @@ namespace PictureMedley {
                 previewGraphics.DrawRectangle(gridPen, r);
                 break;
               case VisualEffect.Puzzle:
-                SizeF overlap = layout.Overlap;
-                AlphaMask.AlphaMask.GetPuzzle(ref path, r, xrel, yrel, overlap);
+                AlphaMask.AlphaMask.GetPuzzle(ref path, r, xrel, yrel, layout.Overlap);
                 previewGraphics.DrawPath(outlinePen, path);
                 break;
               case VisualEffect.CustomMask:
@@ -945,10 +939,10 @@ namespace PictureMedley {
         }
         graphics = Graphics.FromImage(image);
         ImageHelper.SetupGraphics(graphics);
-        float scale2 = Math.Min((float)image.Width / tileWidth, (float)image.Height / tileHeight);
-        graphics.TranslateTransform((image.Width - scale2 * tileWidth) / 2, 
-                                    (image.Height - scale2 * tileHeight) / 2, MatrixOrder.Append);
-        graphics.ScaleTransform(scale2, scale2);
+        float scale = Math.Min((float)image.Width / tileWidth, (float)image.Height / tileHeight);
+        graphics.TranslateTransform((image.Width - scale * tileWidth) / 2, 
+                                    (image.Height - scale * tileHeight) / 2, MatrixOrder.Append);
+        graphics.ScaleTransform(scale, scale);
         graphics.DrawImage(previewImage, 0, 0);
       }
       finally {
@@ -969,7 +963,7 @@ namespace PictureMedley {
 		public static void RenderShadow (Graphics g, Rectangle r, Color shadow, int width)
 		{
       checked {
-        r.Inflate(0-width/2, 0-width/2);
+        r.Inflate(-width/2, -width/2);
       }
       r.Offset(width/5, width/5);
 			RenderGlowEffect(g, r, shadow, width);
@@ -1007,22 +1001,14 @@ namespace PictureMedley {
 			GraphicsPath path = new GraphicsPath();
       checked {
         path.AddLine(r.Left, r.Bottom - radius, r.Left, r.Top + radius);
-      }
-			path.AddArc(r.Left, r.Top, radius, radius, 180f, 90f);
-      checked {
+        path.AddArc(r.Left, r.Top, radius, radius, 180f, 90f);
         path.AddLine(r.Left + radius, r.Top, r.Right - radius, r.Top);
-      }
-      path.AddArc(checked(r.Right - radius), r.Top, radius, radius, 270f, 90f);
-      checked {
+        path.AddArc(r.Right - radius, r.Top, radius, radius, 270f, 90f);
         path.AddLine(r.Right, r.Top + radius, r.Right, r.Bottom - radius);
-      }
-      checked {
         path.AddArc(r.Right - radius, r.Bottom - radius, radius, radius, 0f, 90f);
-      }
-      checked {
         path.AddLine(r.Right - radius, r.Bottom, r.Left + radius, r.Bottom);
+        path.AddArc(r.Left, r.Bottom - radius, radius, radius, 90f, 90f);
       }
-      path.AddArc(r.Left, checked(r.Bottom - radius), radius, radius, 90f, 90f);
 			path.CloseFigure();
 			return path;
 		}
