@@ -8,12 +8,12 @@ namespace PictureMedley
 {
 	public class FileDateTime
 	{
-		public static void CopyDateTime(string file1, string file2)
+		public static void CopyDateTime(string sourceFile, string targetFile)
 		{
-			// Timestamps are copied from file1 onto file2. Both files must exist.
-			File.SetCreationTime(file2, File.GetCreationTime(file1));
-			File.SetLastAccessTime(file2, File.GetLastAccessTime(file1));
-			File.SetLastWriteTime(file2, File.GetLastWriteTime(file1));
+			// Timestamps are copied from sourceFile onto targetFile. Both files must exist.
+			File.SetCreationTime(targetFile, File.GetCreationTime(sourceFile));
+			File.SetLastAccessTime(targetFile, File.GetLastAccessTime(sourceFile));
+			File.SetLastWriteTime(targetFile, File.GetLastWriteTime(sourceFile));
 		}
 	}
 }

@@ -225,15 +225,15 @@ namespace PictureMedley
                 {
                     if ((File.GetAttributes(file) & (FileAttributes.Hidden | FileAttributes.System | FileAttributes.Temporary)) == 0)
                     {
-                        string newDirectory = ShellLink.FollowLink(file);
-                        if (File.Exists(newDirectory))
+                        string linkTarget = ShellLink.FollowLink(file);
+                        if (File.Exists(linkTarget))
                         {
-                            if (IsSupportedTileFileType(newDirectory))
-                                files.Add(newDirectory);
+                            if (IsSupportedTileFileType(linkTarget))
+                                files.Add(linkTarget);
                         }
                         else
                         {
-                            GetFileNames(files, newDirectory);
+                            GetFileNames(files, linkTarget);
                         }
                     }
                 }

@@ -107,11 +107,11 @@ namespace PictureMedley
 			int index = 1;
 			// First try "name (small).ext", then "name (small 1).ext", "(small 2)" and so on until
 			// a free name is found; existing outputs are never overwritten.
-			String template2 = String.Format(template, "");
-			while (File.Exists(template2))
-				template2 = String.Format(template, " " + index++);
+			String outputFile = String.Format(template, "");
+			while (File.Exists(outputFile))
+				outputFile = String.Format(template, " " + index++);
 
-			ImageHelper.GenerateImage(200, input, template2);
+			ImageHelper.GenerateImage(200, input, outputFile);
 			_progressPanel.IncrementStatus();
 		}
 

@@ -9,7 +9,7 @@ namespace PictureMedley {
 		public MedleyTileCountInfo (int tilesLongestSide, int inchesLongestSide) {
 			this.tiles = tilesLongestSide;
 			// Shows tile size, e.g. 40 tiles over 20 inches gives "40 tiles (0.50 in.)".
-			this.name = string.Format ("{0} tiles ({1:f2} in.)", tiles, (float)inchesLongestSide / (float)tiles);
+			this.name = string.Format ("{0} tiles ({1:f2} in.)", tiles, (float)inchesLongestSide / tiles);
 		}
 		public override string ToString () {
 			return name;

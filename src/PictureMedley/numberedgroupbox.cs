@@ -131,9 +131,9 @@ namespace PictureMedley {
 					image = value;
 					// Scale to fit inside numberPanelSize keeping aspect, e.g. a 90x100 image
 					// gives min(45/90, 50/100) = 0.5.
-					float widthDIFF = ((float)this.numberPanelSize.Width / (float)image.Width);
-					float heightDIFF = ((float)this.numberPanelSize.Height / (float)image.Height);
-					scaleFactor = Math.Min (widthDIFF, heightDIFF);
+					float widthScale = (float)this.numberPanelSize.Width / image.Width;
+					float heightScale = (float)this.numberPanelSize.Height / image.Height;
+					scaleFactor = Math.Min (widthScale, heightScale);
 					Refresh();
 				}
 			}
